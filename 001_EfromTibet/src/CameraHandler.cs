@@ -341,13 +341,13 @@ namespace EfromTibet
                 // Sized from the camera dimensions read during activate(). The pixel array is
                 // expected to hold Width*Height colors.
                 m_tex = new Texture2D(m_graphicsDevice, m_cameraSize.Width, 
-                    m_cameraSize.Height, 1, TextureUsage.None, SurfaceFormat.Color);
+                    m_cameraSize.Height, false, SurfaceFormat.Color);
                     
             }
 
             if (m_external_pixelData != null)
             {
-                m_tex.SetData<Color>(m_external_pixelData, 0, m_external_pixelData.Length, SetDataOptions.Discard);
+                m_tex.SetData<Color>(m_external_pixelData, 0, m_external_pixelData.Length);
             }
             else
             {

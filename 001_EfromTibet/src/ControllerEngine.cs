@@ -528,7 +528,7 @@ namespace EfromTibet
             {
                 // State None means start-up failed, so only the error text is drawn.
                 this.m_graphics.GraphicsDevice.Clear(Color.Black);
-                this.m_spriteHandler.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                this.m_spriteHandler.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
                 // Cast to object so the check is a plain null test.
                 if ((object)errorFont != null)

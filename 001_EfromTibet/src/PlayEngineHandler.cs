@@ -246,7 +246,7 @@ namespace EfromTibet
                 }
                 // Input is read only while driving. During crash, recovery and cry animations the
                 // player coasts with no control.
-                if (m_player.state == Player.PlayerState.DriveState)
+                if (m_player.state == Player.STATE_MOVING)
                 {
                     float vertical = 0, horizontal = 0;
                     bool jump = false;
@@ -455,12 +455,12 @@ namespace EfromTibet
                 // across COURSE_MAX_Z does not.
                 if (m_player.pos.Z >= COURSE_MAX_Z)
                 {
-                    if (m_player.state == Player.PlayerState.DriveState)
+                    if (m_player.state == Player.STATE_MOVING)
                         m_playState = PlayState.Complete;
                 }
 
 
-                if (m_player.state == Player.PlayerState.DriveState)
+                if (m_player.state == Player.STATE_MOVING)
                     moveCameraWithPlayer();
                 else
                 {
@@ -482,38 +482,38 @@ namespace EfromTibet
                 switch (m_player.state)
                 {
 
-                    case Player.PlayerState.DriveState:
+                    case Player.STATE_MOVING:
                         m_player.animate(gameTime);
                         break;
 
-                    case Player.PlayerState.CrashState:
+                    case Player.STATE_FALLING:
                         {
                             bool finishedCrashing = m_player.animate(gameTime);
-                            if (finishedCrashing) m_player.state = Player.PlayerState.ToDriveState;
+                            if (finishedCrashing) m_player.state = Player.STATE_GETTINGUP;
                         }
                         break;
 
-                    case Player.PlayerState.ToDriveState:
+                    case Player.STATE_GETTINGUP:
                         {
                             bool finished = m_player.animate(gameTime);
                             if (finished)
                             {
-                                m_player.state = Player.PlayerState.DriveState;
+                                m_player.state = Player.STATE_MOVING;
                                 noCollision = true;
                             }
                         }
                         break;
 
-                    case Player.PlayerState.ToCryState:
+                    case Player.STATE_DYING:
                         {
                             bool finished = m_player.animate(gameTime);
-                            if (finished) m_player.state = Player.PlayerState.CryState;
+                            if (finished) m_player.state = Player.STATE_DEAD;
                         }
                         break;
 
-                    // CryState is terminal. Every Playing frame in it forces GameOver, and Update
+                    // STATE_DEAD is terminal. Every Playing frame in it forces GameOver, and Update
                     // then stops running the Playing branch.
-                    case Player.PlayerState.CryState:
+                    case Player.STATE_DEAD:
                         {
                             m_player.animate(gameTime);
                             m_playState = PlayState.GameOver;
@@ -612,7 +612,7 @@ namespace EfromTibet
                                 else
                                 {
 
-                                    if (m_player.state == Player.PlayerState.DriveState)
+                                    if (m_player.state == Player.STATE_MOVING)
                                     {
                                         if (!noCollision)
                                         {
@@ -631,11 +631,11 @@ namespace EfromTibet
                                             if (m_player.health < 0)
                                             {
                                                 m_player.health = 0;
-                                                m_player.state = Player.PlayerState.ToCryState;
+                                                m_player.state = Player.STATE_DYING;
                                             }
                                             else
                                             {
-                                                m_player.state = Player.PlayerState.CrashState;
+                                                m_player.state = Player.STATE_FALLING;
                                             }
                                         }
 
@@ -712,7 +712,7 @@ namespace EfromTibet
             // Cleared to magenta. The sky and snow drawn next cover the whole window.
             graphics.GraphicsDevice.Clear(Color.Magenta);
 
-            spriteHandler.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteHandler.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             spriteHandler.Draw(m_skyBackground, m_skyBackground_dest, Color.White);
 
@@ -723,7 +723,7 @@ namespace EfromTibet
             snowRect.Height = Program.controller.windowSize.Height - horizonYPixelPos;
             spriteHandler.Draw(m_snow, snowRect, Color.White);
 
-            if (m_player.state == Player.PlayerState.DriveState)
+            if (m_player.state == Player.STATE_MOVING)
             {
                 int min = m_staticCourseObjects.getPartitionLocatedIn(m_cameraPosition);
                 int max = MAX_HORIZON_VIEW_DISTANCE / m_staticCourseObjects.partitionSize + min;
@@ -984,7 +984,7 @@ namespace EfromTibet
             m_player.speed = PLAYER_INITIAL_SPEED;
             m_player.vSpeed = 0;
             m_player.angle = 0;
-            m_player.state = Player.PlayerState.DriveState;
+            m_player.state = Player.STATE_MOVING;
             m_player.health = PLAYER_MAX_DECELERATION_PER_SEC;
             // Puts the camera on the player at once, so the first frame is not drawn from the
             // previous run's camera.
