@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -20,15 +19,7 @@ namespace EfromTibet.Tests
     /// </summary>
     public sealed class GameSession : IDisposable
     {
-        static readonly BlockingCollection<Action> s_work = new BlockingCollection<Action>();
         static readonly Type s_program = typeof(ControllerEngine).Assembly.GetType("EfromTibet.Program");
-
-        static GameSession()
-        {
-            var thread = new Thread(() => { foreach (var job in s_work.GetConsumingEnumerable()) job(); });
-            thread.IsBackground = true;
-            thread.Start();
-        }
 
         readonly ManualResetEventSlim m_ended = new ManualResetEventSlim();
         public readonly ControllerEngine controller;
@@ -36,7 +27,7 @@ namespace EfromTibet.Tests
         GameSession()
         {
             var old = Program;
-            s_work.Add(() =>
+            var thread = new Thread(() =>
             {
                 try
                 {
@@ -47,6 +38,8 @@ namespace EfromTibet.Tests
                     m_ended.Set();
                 }
             });
+            thread.IsBackground = true;
+            thread.Start();
             Until(() => Program != old && Program.spriteHandler != null, "the game to load its content");
             controller = Program;
             Thread.Sleep(500);

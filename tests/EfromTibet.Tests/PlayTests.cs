@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using EfromTibet;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -8,6 +10,14 @@ namespace EfromTibet.Tests
     /// <summary>Play by keyboard and by mouse, and the rules of a run, through the game's window.</summary>
     public class PlayTests
     {
+        /// <summary>Leaves only the snowmen on the course, so nothing random is in the way.</summary>
+        static void ClearCourse(GameSession game)
+        {
+            for (int i = 0; i < 9; i++)
+                Key("minus");
+            Until(() => game.controller.playEngine.numStaticActorsToGenerate == 0, "an empty course");
+        }
+
         /// <summary>Start Game, then the input menu's item at the given index.</summary>
         static void StartPlaying(GameSession game, int input)
         {
@@ -18,7 +28,7 @@ namespace EfromTibet.Tests
             Until(() => game.controller.gameState == ControllerEngine.GameState.Playing, "play");
             Assert.Equal(PlayEngineHandler.PlayState.Beginning, game.playState);
             Until(() => game.playState == PlayEngineHandler.PlayState.Playing, "the countdown to end");
-            Assert.NotNull(Field<Microsoft.Xna.Framework.Audio.Cue>(game.controller.playEngine, "songPlaying"));
+            Until(() => Field<Microsoft.Xna.Framework.Audio.Cue>(game.controller.playEngine, "songPlaying") != null, "the music cue");
         }
 
         /// <summary>Pauses the run, lets the test place the player, and goes on.</summary>
@@ -38,6 +48,7 @@ namespace EfromTibet.Tests
             {
                 using (var game = Start())
                 {
+                    ClearCourse(game);
                     StartPlaying(game, 2);
                     Assert.Equal(ControllerEngine.InputType.Keyboard, game.controller.inputToUse);
                     Player player = game.player;
@@ -67,6 +78,7 @@ namespace EfromTibet.Tests
             {
                 using (var game = Start())
                 {
+                    ClearCourse(game);
                     Key("Return");
                     Until(() => Field<Rectangle[]>(game.controller.menuEngine, "m_cameraOptionMenuChoices_rects") != null, "the input menu");
                     // "Use Mouse Input" is the second choice of the input menu.
@@ -93,8 +105,7 @@ namespace EfromTibet.Tests
             {
                 using (var game = Start())
                 {
-                    for (int i = 0; i < 9; i++)
-                        Key("minus");
+                    ClearCourse(game);
                     StartPlaying(game, 2);
                     Player player = game.player;
 
@@ -147,12 +158,14 @@ namespace EfromTibet.Tests
                 {
                     StartPlaying(game, 2);
                     Player player = game.player;
+                    // A bump with nothing else near it. The arrays are read directly, since the
+                    // course's own iterator is the one Draw is using.
                     var course = Field<CourseSP>(game.controller.playEngine, "m_staticCourseObjects");
-                    StaticActor bump = null;
-                    for (int p = course.getPartitionLocatedIn(20000); bump == null; p++)
-                        for (var a = course.begin(p); a != null; a = course.next())
-                            if (a.rideOver && bump == null)
-                                bump = a;
+                    var used = Field<int[]>(course, "m_numUsed");
+                    var actors = Field<StaticActor[][]>(course, "m_partitionObjects")
+                        .SelectMany((partition, i) => partition == null ? new StaticActor[0] : partition.Take(used[i])).ToList();
+                    StaticActor bump = actors.First(b => b.rideOver && b.pos.Z > 20000 &&
+                        !actors.Any(a => a != b && Math.Abs(a.pos.Z - b.pos.Z) < 4000 && Math.Abs(a.pos.X - b.pos.X) < 2000));
 
                     WhilePaused(game, p =>
                     {
