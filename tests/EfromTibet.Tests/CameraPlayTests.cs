@@ -35,13 +35,19 @@ namespace EfromTibet.Tests
             Until(() => Step(game) == next, "calibration step " + next);
         }
 
-        static void CalibrateX(GameSession game)
+        /// <summary>From the instructions through the rest and lean-right steps.</summary>
+        static void CalibrateRestAndRight(GameSession game)
         {
             Until(() => Step(game) == INSTRUCTIONS, "the calibration instructions");
             Key("space");
             Until(() => Step(game) == REST, "the rest step");
             Calibrate(game, "rest", f => Math.Abs(f.position.X - 160) < 20, RIGHT);
             Calibrate(game, "right", f => f.position.X > 200, LEFT);
+        }
+
+        static void CalibrateX(GameSession game)
+        {
+            CalibrateRestAndRight(game);
             Calibrate(game, "left", f => f.position.X < 120, FORWARD);
         }
 
@@ -83,10 +89,7 @@ namespace EfromTibet.Tests
                     StartCamera(game);
 
                     // Leaning the wrong way: left is not left of rest.
-                    Until(() => Step(game) == INSTRUCTIONS, "the calibration instructions");
-                    Key("space");
-                    Calibrate(game, "rest", f => Math.Abs(f.position.X - 160) < 20, RIGHT);
-                    Calibrate(game, "right", f => f.position.X > 200, LEFT);
+                    CalibrateRestAndRight(game);
                     Calibrate(game, "right", f => f.position.X > 200, X_ERROR);
                     Key("space");
 

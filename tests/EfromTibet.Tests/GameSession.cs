@@ -26,7 +26,6 @@ namespace EfromTibet.Tests
 
         GameSession()
         {
-            var old = Program;
             var thread = new Thread(() =>
             {
                 try
@@ -40,7 +39,7 @@ namespace EfromTibet.Tests
             });
             thread.IsBackground = true;
             thread.Start();
-            Until(() => Program != old && Program.spriteHandler != null, "the game to load its content");
+            Until(() => Program != null && Program.spriteHandler != null, "the game to load its content");
             controller = Program;
             Thread.Sleep(500);
         }

@@ -110,15 +110,24 @@ namespace EfromTibet.Tests
                     Player player = game.player;
 
                     // Snowmen stand in rows at Z = 159900, 319900, ..., one at X = 0 (centre 90).
+                    Action<float, int> inFrontOfSnowman = (rowZ, health) => WhilePaused(game, p =>
+                    {
+                        p.pos.X = 90 - p.objectSize.X / 2;
+                        p.pos.Z = rowZ - 600;
+                        p.speed = 2000;
+                        p.health = health;
+                        p.angle = 0;
+                    });
+
                     // At speed 2000 a crash costs 5 health: from 5, health lands on 0.
-                    WhilePaused(game, p => { p.pos.X = 90 - p.objectSize.X / 2; p.pos.Z = 159900 - 600; p.speed = 2000; p.health = 5; p.angle = 0; });
+                    inFrontOfSnowman(159900, 5);
                     Until(() => player.state == Player.STATE_FALLING, "a crash");
                     Assert.Equal(0, player.health);
                     Until(() => player.state == Player.STATE_MOVING, "getting up");
                     Assert.Equal(PlayEngineHandler.PlayState.Playing, game.playState);
 
                     // From 4, health would go below 0: the player dies and the run is over.
-                    WhilePaused(game, p => { p.pos.X = 90 - p.objectSize.X / 2; p.pos.Z = 319900 - 600; p.speed = 2000; p.health = 4; p.angle = 0; });
+                    inFrontOfSnowman(319900, 4);
                     Until(() => game.playState == PlayEngineHandler.PlayState.GameOver, "game over");
                     Assert.Equal(Player.STATE_DEAD, player.state);
                     Assert.Equal(0, player.health);
