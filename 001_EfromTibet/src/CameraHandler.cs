@@ -114,6 +114,8 @@ namespace EfromTibet
                 // flowing is refused.
                 if (active)
                     throw new InvalidOperationException("The CameraHandler.graphicsDevice property cannot be while camera is active.");
+                // A texture built on the old device is dropped; getTexture() builds it anew.
+                if (value != m_graphicsDevice) m_tex = null;
                 m_graphicsDevice = value;
             }
         }

@@ -429,7 +429,7 @@ namespace EfromTibet
 
                 m_player.pos.X += (int)((double)(pos_del.X) * gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0);
                 // Wraps X across the course edges, so the slope behaves as a cylinder.
-                if (m_player.pos.X > COURSE_WIDTH) m_player.pos.X -= COURSE_WIDTH;
+                if (m_player.pos.X >= COURSE_WIDTH) m_player.pos.X -= COURSE_WIDTH;
                 if (m_player.pos.X < 0)
                     m_player.pos.X += COURSE_WIDTH;
 
