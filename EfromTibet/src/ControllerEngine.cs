@@ -530,8 +530,7 @@ namespace EfromTibet
                 this.m_graphics.GraphicsDevice.Clear(Color.Black);
                 this.m_spriteHandler.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
-                // Cast to object so the check is a plain null test.
-                if ((object)errorFont != null)
+                if (errorFont != null)
                 {
                     // Draw the initialization error
                     m_spriteHandler.DrawString(errorFont, "There was an error initializing the game:\n" + m_initErrorMessage +

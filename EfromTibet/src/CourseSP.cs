@@ -228,7 +228,7 @@ namespace EfromTibet
         public int getPartitionLocatedIn(int pos)
         {
             // Integer division truncates; Z 4999 is in partition 0 and Z 5000 in partition 1.
-            int spot = (int)pos / m_partitionSize;
+            int spot = pos / m_partitionSize;
 
             // Only the upper bound is checked; a negative Z between -4999 and -1 truncates to 0
             // and is treated as partition 0.

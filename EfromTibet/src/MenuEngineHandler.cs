@@ -213,17 +213,17 @@ namespace EfromTibet
                     // corner. At 1024x768 it is X=739, Y=-2, 280x150. At 1280x720 it is X=924,
                     // Y=-2, 350x140.
                     m_face_border_dest = new Rectangle(
-                        Program.controller.windowSize.Width - (int)(285.0f * (((float)Program.controller.windowSize.Width) / 1024.0f)),
-                        Program.controller.windowSize.Height - (int)(770.0f * (((float)Program.controller.windowSize.Height) / 768.0f)),
-                        (int)(280.0f * (((float)Program.controller.windowSize.Width) / 1024.0f)),
-                        (int)(150.0f * (((float)Program.controller.windowSize.Height) / 768.0f)));
+                        Program.controller.windowSize.Width - (int)(285.0f * (((float)Program.controller.windowSize.Width) / Program.NATIVE_WIDTH)),
+                        Program.controller.windowSize.Height - (int)(770.0f * (((float)Program.controller.windowSize.Height) / Program.NATIVE_HEIGHT)),
+                        (int)(280.0f * (((float)Program.controller.windowSize.Width) / Program.NATIVE_WIDTH)),
+                        (int)(150.0f * (((float)Program.controller.windowSize.Height) / Program.NATIVE_HEIGHT)));
 
                     m_face_overlay_red = content.Load<Texture2D>("SmileRed");
 
 
                 return true;
             }
-            catch (Exception e)
+            catch
             {
                 return false;
             }

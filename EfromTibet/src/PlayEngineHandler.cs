@@ -114,10 +114,10 @@ namespace EfromTibet
                 // Layout is authored for a 1024x768 reference and scaled to the real window. At
                 // 2048x1536 the box is 560x300 and sits 570 px from the right edge.
                 m_face_border_dest = new Rectangle(
-                    Program.controller.windowSize.Width - (int)((float)(285) * (float)(Program.controller.windowSize.Width) / 1024.0f),
-                    Program.controller.windowSize.Height - (int)((float)(770) * (float)(Program.controller.windowSize.Height) / 768.0f),
-                    (int)((float)(280) * (float)(Program.controller.windowSize.Width) / 1024.0f),
-                    (int)((float)(150) * (float)(Program.controller.windowSize.Height) / 768.0f));
+                    Program.controller.windowSize.Width - (int)(285 * (float)(Program.controller.windowSize.Width) / Program.NATIVE_WIDTH),
+                    Program.controller.windowSize.Height - (int)(770 * (float)(Program.controller.windowSize.Height) / Program.NATIVE_HEIGHT),
+                    (int)(280 * (float)(Program.controller.windowSize.Width) / Program.NATIVE_WIDTH),
+                    (int)(150 * (float)(Program.controller.windowSize.Height) / Program.NATIVE_HEIGHT));
 
                 m_face_overlay = content.Load<Texture2D>("smile");
 
@@ -255,13 +255,13 @@ namespace EfromTibet
 
                         // Maps the mouse across the window to -1..1. At the left edge it gives -1,
                         // centre 0, right edge +1. The clamps cover a cursor outside the window.
-                        horizontal = 2 * ((float)(controller.mouse.X) / (float)(controller.windowSize.Width) - 0.5f);
+                        horizontal = 2 * ((float)(controller.mouse.X) / controller.windowSize.Width - 0.5f);
                         if (horizontal > 1) horizontal = 1;
                         if (horizontal < -1) horizontal = -1;
 
                         // Negated so that the top of the window gives +1 (accelerate) and the
                         // bottom gives -1 (brake).
-                        vertical = -2 * ((float)(controller.mouse.Y) / (float)(controller.windowSize.Height) - 0.5f);
+                        vertical = -2 * ((float)(controller.mouse.Y) / controller.windowSize.Height - 0.5f);
                         if (vertical > 1) vertical = 1;
                         if (vertical < -1) vertical = -1;
 
@@ -304,7 +304,6 @@ namespace EfromTibet
                     else if (controller.inputToUse == ControllerEngine.InputType.Camera)
                     {
                         CameraHandler.FaceRecord face = controller.camera.face;
-                        Size cam_size = controller.camera.cameraSize;
                         if (face.currentlyPopulated)
                         {
                             int X = face.position.X;
@@ -316,7 +315,7 @@ namespace EfromTibet
 
                             int maxXDiff = controller.camera.face_calibration.rightmostX - controller.camera.face_calibration.leftmostX;
 
-                            horizontal = ((float)(X - controller.camera.face_calibration.leftmostX) / (float)(maxXDiff)) - 0.5f;
+                            horizontal = ((float)(X - controller.camera.face_calibration.leftmostX) / maxXDiff) - 0.5f;
                             horizontal *= 2;
                             if (horizontal > 1) horizontal = 1;
                             if (horizontal < -1) horizontal = -1;
@@ -336,12 +335,12 @@ namespace EfromTibet
                             {
 
                                 int maxY = controller.camera.face_calibration.maxHeight - controller.camera.face_calibration.regularHeight;
-                                vertical = (float)(Y - controller.camera.face_calibration.regularHeight) / (float)(maxY);
+                                vertical = (float)(Y - controller.camera.face_calibration.regularHeight) / maxY;
                             }
                             else
                             {
                                 int minY = controller.camera.face_calibration.regularHeight - controller.camera.face_calibration.minHeight;
-                                vertical = (float)(Y - controller.camera.face_calibration.regularHeight) / (float)(minY);
+                                vertical = (float)(Y - controller.camera.face_calibration.regularHeight) / minY;
                             }
 
                             if (controller.keyboard.WasKeyPressed(Keys.Space)) { jump = true; }
@@ -399,7 +398,7 @@ namespace EfromTibet
                         {
                             // Adds a full step each frame, scaled by how far the input is pushed,
                             // and is capped at PLAYER_MAX_SPEED.
-                            m_player.speed += (float)(vertical * PLAYER_MAX_ACCELERATION_PER_SEC);
+                            m_player.speed += vertical * PLAYER_MAX_ACCELERATION_PER_SEC;
                             if (m_player.speed > PLAYER_MAX_SPEED) m_player.speed = PLAYER_MAX_SPEED;
                         }
 
@@ -407,7 +406,7 @@ namespace EfromTibet
                         {
                             // Braking can push the speed below zero, down to PLAYER_MIN_SPEED, so
                             // the player can roll backward.
-                            m_player.speed += (float)(vertical * PLAYER_MAX_DECELERATION_PER_SEC);
+                            m_player.speed += vertical * PLAYER_MAX_DECELERATION_PER_SEC;
                             if (m_player.speed < PLAYER_MIN_SPEED) m_player.speed = PLAYER_MIN_SPEED;
                         }
 
@@ -425,9 +424,9 @@ namespace EfromTibet
 
                 // Position is truncated to whole units each frame, so very small per-frame moves
                 // are lost.
-                m_player.pos.Z += (int)((double)(pos_del.Z) * gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0);
+                m_player.pos.Z += (int)(pos_del.Z * gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0);
 
-                m_player.pos.X += (int)((double)(pos_del.X) * gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0);
+                m_player.pos.X += (int)(pos_del.X * gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0);
                 // Wraps X across the course edges, so the slope behaves as a cylinder.
                 if (m_player.pos.X >= COURSE_WIDTH) m_player.pos.X -= COURSE_WIDTH;
                 if (m_player.pos.X < 0)
@@ -437,7 +436,7 @@ namespace EfromTibet
                 // sets it.
                 if (m_player.pos.Y > 0)
                 {
-                    m_player.vSpeed -= (float)((float)(gameTime.ElapsedGameTime.TotalMilliseconds) / 1000.0f * GRAVITY_ACCELERATION_PER_SEC);
+                    m_player.vSpeed -= (float)(gameTime.ElapsedGameTime.TotalMilliseconds) / 1000.0f * GRAVITY_ACCELERATION_PER_SEC;
                 }
 
                 m_player.pos.Y += (float)(gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0 * m_player.vSpeed);
@@ -587,9 +586,9 @@ namespace EfromTibet
                                     // as 0..1 along Z and X. The check below skips a player whose
                                     // centre lies outside the box.
                                     xd = (origPos.Z - b.Min.Z) /
-                                        (float)(cur_actor.collisionSize.Z);
+                                        cur_actor.collisionSize.Z;
                                     yd = (origPos.X - b.Min.X) /
-                                        (float)(cur_actor.collisionSize.X);
+                                        cur_actor.collisionSize.X;
                                     if (xd >= 0 && xd <= 1 && yd >= 0 && yd <= 1)
                                     {
                                         float zy;
@@ -622,7 +621,7 @@ namespace EfromTibet
                                             // health. At speeds below 400 (including rolling
                                             // backward) the factor truncates to 0 and no health is
                                             // lost, but the crash still happens.
-                                            int painFactor = (int)((float)m_player.speed * PLAYER_PAIN_FACTOR_MULTIPLIER);
+                                            int painFactor = (int)(m_player.speed * PLAYER_PAIN_FACTOR_MULTIPLIER);
                                             if (painFactor > 0)
                                                 m_player.health -= painFactor;
 
@@ -744,9 +743,9 @@ namespace EfromTibet
                 // camera has drifted away from it.
                 Rectangle objectRect;
                 objectRect.Width = (int)(((float)m_player.imgSize.Width) *
-                    (float)(Program.controller.windowSize.Width) / 1024.0f);
+                    Program.controller.windowSize.Width / Program.NATIVE_WIDTH);
                 objectRect.Height = (int)(((float)m_player.imgSize.Height) *
-                    (float)(Program.controller.windowSize.Height) / 768.0f);
+                    Program.controller.windowSize.Height / Program.NATIVE_HEIGHT);
                 objectRect.X = Program.controller.windowSize.Width / 2 - objectRect.Width / 2;
                 objectRect.Y = Program.controller.windowSize.Height - objectRect.Height;
                 m_player.draw(spriteHandler, objectRect);
@@ -827,7 +826,7 @@ namespace EfromTibet
             // together they form mm:ss.
             string min_elapsed_str = ((int)(m_playTimer.TotalMinutes)).ToString();
             if (min_elapsed_str.Length < 2) min_elapsed_str = "0" + min_elapsed_str;
-            string sec_elapsed_str = ((int)(m_playTimer.Seconds)).ToString();
+            string sec_elapsed_str = m_playTimer.Seconds.ToString();
             if (sec_elapsed_str.Length < 2) sec_elapsed_str = "0" + sec_elapsed_str;
             string time_str = "Time: " + min_elapsed_str + ":" + sec_elapsed_str;
 
@@ -850,11 +849,10 @@ namespace EfromTibet
 
             // Clamped to 0..100 because Z can be negative near the start and can pass COURSE_MAX_Z
             // before Complete is shown.
-            int percentTraveled = (int)(((double)m_player.pos.Z / (double)COURSE_MAX_Z) * 100);
+            int percentTraveled = (int)(((double)m_player.pos.Z / COURSE_MAX_Z) * 100);
             if (percentTraveled > 100) percentTraveled = 100;
             else if (percentTraveled < 0) percentTraveled = 0;
             string percentTraveledStr = "Percent of Slope Traveled: " + percentTraveled + "%";
-            Vector2 percentTraveledDim = m_mediumFont.MeasureString(percentTraveledStr);
             Vector2 percentTraveledPos;
             percentTraveledPos.X = 3;
             percentTraveledPos.Y = 0;
@@ -949,10 +947,10 @@ namespace EfromTibet
                 angle_scale = angle_to_max / (Math.PI / 2);
 
                 Rectangle objectRect;
-                objectRect.Width = (int)(((float)curActor.objectSize.X) *
-                    (float)(Program.controller.windowSize.Width) / 1024.0f);
-                objectRect.Height = (int)(((float)curActor.objectSize.Y) *
-                    (float)(Program.controller.windowSize.Height) / 768.0f);
+                objectRect.Width = (int)(curActor.objectSize.X *
+                    Program.controller.windowSize.Width / Program.NATIVE_WIDTH);
+                objectRect.Height = (int)(curActor.objectSize.Y *
+                    Program.controller.windowSize.Height / Program.NATIVE_HEIGHT);
                 objectRect.Width = (int)(objectRect.Width * angle_scale);
                 objectRect.Height = (int)(objectRect.Height * angle_scale);
 
