@@ -273,12 +273,12 @@ namespace EfromTibet
                         // at once. The count is clamped at 0 so minus cannot go negative.
                         if (gameController.keyboard.WasKeyPressed(Keys.OemPlus))
                         {
-                            Program.controller.playEngine.numStaticActorsToGenerate += 500;
+                            Program.controller.playEngine.numStaticActorsToGenerate += PlayEngineHandler.STATIC_ACTORS_TO_GENERATE_STEP;
                             Program.controller.playEngine.regenerateCourse();
                         }
                         else if (gameController.keyboard.WasKeyPressed(Keys.OemMinus))
                         {
-                            Program.controller.playEngine.numStaticActorsToGenerate -= 500;
+                            Program.controller.playEngine.numStaticActorsToGenerate -= PlayEngineHandler.STATIC_ACTORS_TO_GENERATE_STEP;
                             if (Program.controller.playEngine.numStaticActorsToGenerate < 0)
                             {
                                 Program.controller.playEngine.numStaticActorsToGenerate = 0;
@@ -1061,7 +1061,7 @@ namespace EfromTibet
                     break;
             }
 
-            String versionStr = "v 1.5";
+            String versionStr = Program.VERSION_STRING;
             Vector2 versionStrDim = m_VersionFont.MeasureString(versionStr);
             Vector2 versionStrPos;
             versionStrPos.X = Program.controller.windowSize.Width - versionStrDim.X;

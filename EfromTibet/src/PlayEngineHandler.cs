@@ -46,7 +46,7 @@ namespace EfromTibet
         public const int COURSE_MIN_Z = -10000;
 
         protected const int SNOWMAN_X_DIST_APART = 8000;
-        public int numStaticActorsToGenerate = 4500;    // Value used to generate the actors in the course
+        public int numStaticActorsToGenerate = DEF_NUM_STATIC_ACTORS_TO_GENERATE;    // Value used to generate the actors in the course
         public const int DEF_NUM_STATIC_ACTORS_TO_GENERATE = 4500;
         public const int STATIC_ACTORS_TO_GENERATE_STEP = 500;
 
@@ -195,7 +195,7 @@ namespace EfromTibet
                     the_object.pos.Y = 0;
                     // Rows at Z = 159900, 319900, 479900, 639900, 799900 and 959900, each 100
                     // short of a multiple of 16% of the course.
-                    the_object.pos.Z = i * 16 / 100.0f * 1000000.0f - 100;
+                    the_object.pos.Z = i * Snowman.PERCENT_COURSE_PER_SNOWMAN / 100.0f * COURSE_MAX_Z - 100;
                     m_staticCourseObjects.add(the_object);
                 }
             }

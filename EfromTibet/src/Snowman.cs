@@ -89,7 +89,7 @@ namespace EfromTibet
             {
                 // The course is taken as 1000000 units long. Multiplication happens before the
                 // division, so integer truncation keeps percent precision.
-                int coursePercent = 100 * (int)pos.Z / 1000000;
+                int coursePercent = 100 * (int)pos.Z / PlayEngineHandler.COURSE_MAX_Z;
                 int texNum = (int)(coursePercent / (float)PERCENT_COURSE_PER_SNOWMAN + 0.5);
                
                 texNum--;
@@ -100,9 +100,9 @@ namespace EfromTibet
                 }
 
                 // Clamped to the six loaded textures, SM1 to SM6.
-                if (texNum >= 6)
+                if (texNum >= NUM_SNOWMAN)
                 {
-                    texNum = 5;
+                    texNum = NUM_SNOWMAN - 1;
                 }
 
                 spriteHandler.Draw(m_textures[texNum], dest.Value, null, Color.White);
