@@ -531,15 +531,15 @@ namespace EfromTibet
                 playerBB.Max = origPos + m_player.collisionSize / 2;
 
                 // Check for collision with course objects
-                int xMinGPart, xMaxGPart;
-                xMinGPart = m_staticCourseObjects.getPartitionLocatedIn((int)(playerBB.Min.Z));
-                xMaxGPart = m_staticCourseObjects.getPartitionLocatedIn((int)(playerBB.Max.Z));
+                int minPartition, maxPartition;
+                minPartition = m_staticCourseObjects.getPartitionLocatedIn((int)(playerBB.Min.Z));
+                maxPartition = m_staticCourseObjects.getPartitionLocatedIn((int)(playerBB.Max.Z));
                 // Also checks one partition either side, so actors stored in a neighbouring
                 // partition but overlapping the player's Z span are still tested.
-                xMinGPart--;
-                xMaxGPart++;
+                minPartition--;
+                maxPartition++;
 
-                for (int i = xMinGPart; i <= xMaxGPart; i++)
+                for (int i = minPartition; i <= maxPartition; i++)
                 {
                     StaticActor cur_actor = m_staticCourseObjects.begin(i);
                     while (cur_actor != null)
@@ -581,29 +581,29 @@ namespace EfromTibet
                                 // surface instead of crashing them.
                                 if (cur_actor.rideOver)
                                 {
-                                    float xd, yd;
-                                    // xd and yd give the player centre's position through the box
-                                    // as 0..1 along Z and X. The check below skips a player whose
-                                    // centre lies outside the box.
-                                    xd = (origPos.Z - b.Min.Z) /
+                                    float zFraction, xFraction;
+                                    // zFraction and xFraction give the player centre's position through
+                                    // the box as 0..1 along Z and X. The check below skips a player
+                                    // whose centre lies outside the box.
+                                    zFraction = (origPos.Z - b.Min.Z) /
                                         cur_actor.collisionSize.Z;
-                                    yd = (origPos.X - b.Min.X) /
+                                    xFraction = (origPos.X - b.Min.X) /
                                         cur_actor.collisionSize.X;
-                                    if (xd >= 0 && xd <= 1 && yd >= 0 && yd <= 1)
+                                    if (zFraction >= 0 && zFraction <= 1 && xFraction >= 0 && xFraction <= 1)
                                     {
-                                        float zy;
-                                        float zx;
+                                        float zSine;
+                                        float surfaceHeight;
                                         // The height is the sine along Z times the sine along X
                                         // times the box top. In the middle (0.5, 0.5) it is the
                                         // full b.Max.Y, and at any edge it is 0.
-                                        zy = (float)(Math.Sin(Math.PI * xd));
-                                        zx = zy * b.Max.Y;
-                                        zx *= (float)Math.Sin(Math.PI * yd);
+                                        zSine = (float)(Math.Sin(Math.PI * zFraction));
+                                        surfaceHeight = zSine * b.Max.Y;
+                                        surfaceHeight *= (float)Math.Sin(Math.PI * xFraction);
                                         // Only raises the player. A jump that is already higher
                                         // than the surface keeps its height and vertical speed.
-                                        if (m_player.pos.Y < zx)
+                                        if (m_player.pos.Y < surfaceHeight)
                                         {
-                                            m_player.pos.Y = zx;
+                                            m_player.pos.Y = surfaceHeight;
                                             m_player.vSpeed = 0;
                                         }
                                     }
@@ -808,17 +808,17 @@ namespace EfromTibet
                 // reports one.
                 if (face.currentlyPopulated && cam_size.Width != 0 && cam_size.Height != 0)
                 {
-                    Rectangle x;
+                    Rectangle faceRect;
                     // Scales the detected face rectangle from camera pixels into the on-screen
                     // border box. The face position is treated as its centre.
-                    x.Width = m_face_border_dest.Width * face.position.Width / cam_size.Width;
-                    x.Height = m_face_border_dest.Height * face.position.Height / cam_size.Height;
-                    x.X = m_face_border_dest.Left + m_face_border_dest.Width * face.position.X / cam_size.Width -
-                        x.Width / 2;
-                    x.Y = m_face_border_dest.Top + m_face_border_dest.Height * face.position.Y / cam_size.Height -
-                        x.Height / 2;
+                    faceRect.Width = m_face_border_dest.Width * face.position.Width / cam_size.Width;
+                    faceRect.Height = m_face_border_dest.Height * face.position.Height / cam_size.Height;
+                    faceRect.X = m_face_border_dest.Left + m_face_border_dest.Width * face.position.X / cam_size.Width -
+                        faceRect.Width / 2;
+                    faceRect.Y = m_face_border_dest.Top + m_face_border_dest.Height * face.position.Y / cam_size.Height -
+                        faceRect.Height / 2;
 
-                    spriteHandler.Draw(m_face_overlay, x, null, Color.White);
+                    spriteHandler.Draw(m_face_overlay, faceRect, null, Color.White);
                 }
             }
 
